@@ -1,0 +1,28 @@
+using Solroren.Search.Models;
+using Umbraco.Cms.Core.Models.PublishedContent;
+using Umbraco.Extensions;
+
+namespace Solroren.Search.SearchParsers;
+
+/// <summary>
+/// Adds nothing searchable; it only registers the editor so no "missing parser" warning is logged.
+/// </summary>
+public class SolrorenDropdownParser : ISearchParser
+{
+    /// <summary>
+    /// Must equal the property editor alias exactly, since matching uses ordinal string equality.
+    /// </summary>
+    public string EditorAlias => "Solroren.Dropdown";
+
+    public List<SearchParserResult> Parse(object value, Dictionary<string, object> options = null)
+    {
+        var results = new List<SearchParserResult>();
+        var parserResult = new SearchParserResult() { 
+            EditorAlias = EditorAlias,
+            Keywords = string.Empty
+        };
+
+        results.Add(parserResult);
+        return results;
+    }
+}
