@@ -1,13 +1,14 @@
 using Solroren.Search.Builder;
 using Microsoft.Extensions.Logging;
+using Solroren.Search.Models;
 using Umbraco.Cms.Core.Models.PublishedContent;
 using Umbraco.Extensions;
 
 namespace Solroren.Search.SearchParsers;
 
 /// <summary>
-/// Flattens nested-content values into one space-separated string by delegating each property to
-/// the parser registered for its editor alias, so the collection may hold this parser too and
+/// Flattens nested-content values into one result of space-separated keywords by delegating each
+/// property to the parser registered for its editor alias, so the collection may hold this parser too and
 /// recurse into deeper nesting.
 /// </summary>
 public class UmbracoNestedContentParser : ISearchParser
@@ -28,12 +29,12 @@ public class UmbracoNestedContentParser : ISearchParser
         _logger = logger;
     }
 
-    public string Parse( object value, Dictionary<string, object>? options = null )
+    public List<SearchParserResult> Parse( object value, Dictionary<string, object>? options = null )
     {
 
         var parts = new List<string>();
 
-        // Any value that is neither a list nor a single element yields an empty string.
+        // Any value that is neither a list nor a single element yields empty keywords.
         if ( value is IEnumerable<IPublishedElement> propertyValue )
         {
             var items = propertyValue.ToList();
@@ -51,7 +52,7 @@ public class UmbracoNestedContentParser : ISearchParser
             parts.AddRange( ParseItem( propertyValueModel ) );
         }
 
-        return string.Join( ' ', parts );
+        return [new SearchParserResult { EditorAlias = EditorAlias, Keywords = string.Join( ' ', parts ) }];
     }
 
     private List<string> ParseItem( IPublishedElement? content )
@@ -78,7 +79,8 @@ public class UmbracoNestedContentParser : ISearchParser
 
                     if ( propertyValue is not null )
                     {
-                        string? parsed = parser.Parse( propertyValue );
+                        string? parsed = string.Join( ' ', parser.Parse( propertyValue ).Select( x => x.Keywords )
+                            .Where( x => !x.IsNullOrWhiteSpace() ) );
                         // Empty results are dropped so the joined text carries no doubled spaces.
                         if ( !parsed.IsNullOrWhiteSpace() )
                         {
