@@ -13,7 +13,7 @@ namespace Solroren.Search
     /// well.
     /// </summary>
     [Weight(200)]
-    public class SolrorenSearchComponent : IComponent
+    public class SolrorenSearchComponent : IAsyncComponent
     {
         private readonly ISolrorenSearchParserService _searchParserService;
         private readonly IUmbracoContextFactory _umbracoContext;
@@ -114,6 +114,18 @@ namespace Solroren.Search
 
         public void Terminate()
         {
+        }
+
+        public Task InitializeAsync(bool isRestarting, CancellationToken cancellationToken)
+        {
+            Initialize();
+            return Task.CompletedTask;
+        }
+
+        public Task TerminateAsync(bool isRestarting, CancellationToken cancellationToken)
+        {
+            Terminate();
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,3 +1,4 @@
+using Solroren.Content.Services;
 using Solroren.Search.Services;
 using Umbraco.Cms.Core.Composing;
 using Umbraco.Cms.Core.DependencyInjection;
@@ -11,8 +12,8 @@ public class SolrorenSearchComposer : IComposer
 {
 
     /// <summary>
-    /// Registers every concrete ISearchParser in this assembly, the two services and the indexing
-    /// component.
+    /// Registers every concrete ISearchParser in this assembly, the two services, the settings
+    /// service and the indexing component.
     /// </summary>
     public void Compose(IUmbracoBuilder builder)
     {
@@ -28,6 +29,7 @@ public class SolrorenSearchComposer : IComposer
 
         builder.Services.AddSingleton<ISolrorenSearchService, SolrorenSearchService>();
         builder.Services.AddSingleton<ISolrorenSearchParserService, SolrorenSearchParserService>();
+        builder.Services.AddSingleton<ISolrorenSettingsService, SolrorenSettingsService>();
 
         builder.Components().Append<SolrorenSearchComponent>();
     }

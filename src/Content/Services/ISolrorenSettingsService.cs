@@ -1,0 +1,6 @@
+namespace Solroren.Content.Services;
+
+public interface ISolrorenSettingsService
+{
+    SolrorenSettings GetAppSettings();
+}
