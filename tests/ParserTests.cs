@@ -50,8 +50,8 @@ public class ParserTests
     [Fact]
     public void Content_picker_cycle_ends_and_takes_each_page_once()
     {
-        var a = Page(1, "A", "-1,1", Property("title", "Umbraco.TextBox", "Alpha"));
-        var b = Page(2, "B", "-1,2", Property("title", "Umbraco.TextBox", "Bravo"));
+        var a = Page(1, "A", "-1,1");
+        var b = Page(2, "B", "-1,2");
         a.Setup(x => x.Properties).Returns([Property("title", "Umbraco.TextBox", "Alpha"), Property("related", "Umbraco.ContentPicker", b.Object)]);
         b.Setup(x => x.Properties).Returns([Property("title", "Umbraco.TextBox", "Bravo"), Property("related", "Umbraco.ContentPicker", a.Object)]);
 
