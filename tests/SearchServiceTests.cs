@@ -48,6 +48,7 @@ public sealed class SearchServiceTests : IDisposable
         Assert.Equal(("Apple page,C", 2), (Names(all), all.TotalResults));
         Assert.Equal(("C", 2, 1, 2), (Names(second), second.Page, second.PageSize, second.TotalResults));
         Assert.Equal("D", Names(service.SearchContent(_home, "DURIAN")));
+        Assert.Equal("D", Names(service.SearchContent(_home, " durian  zzz ")));
         Assert.Equal("Other apple", Names(service.SearchContent(_pages[4], "apple")));
     }
 
@@ -66,5 +67,7 @@ public sealed class SearchServiceTests : IDisposable
 
         Assert.Same(_home, service.GetHome());
         Assert.Equal("Apple page,C", Names(service.SearchContent("apple")));
+        Assert.Null(Service().GetHome());
+        Assert.Equal("Apple page,C,Other apple", string.Join(",", Service().SearchContent("apple").Results.Select(x => x.Name).Order()));
     }
 }

@@ -9,6 +9,6 @@ namespace Solroren.Search.Services
 
         SearchPage SearchContent(string keywords, int page = 1, int pageSize = 10);
 
-        SearchPage SearchContent(IPublishedContent startingNode, string keywords, int page = 1, int pageSize = 10);
+        SearchPage SearchContent(IPublishedContent? startingNode, string keywords, int page = 1, int pageSize = 10);
     }
 }

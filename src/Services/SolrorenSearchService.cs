@@ -3,6 +3,7 @@ using Examine.Lucene.Providers;
 using Examine.Lucene.Search;
 using Examine.Search;
 using Lucene.Net.QueryParsers.Classic;
+using Umbraco.Cms.Core;
 using Umbraco.Cms.Core.Models.PublishedContent;
 using Umbraco.Cms.Core.Web;
 using Umbraco.Extensions;
@@ -38,7 +39,8 @@ namespace Solroren.Search.Services
         }
 
         /// <summary>
-        /// The starting node can be null here, and the overload below dereferences it.
+        /// Searches below the current domain's root; with no request or no domain the starting node
+        /// is null and the overload below searches the whole content tree.
         /// </summary>
         public SearchPage SearchContent(string keywords, int page = 1, int pageSize = 10)
         {
@@ -46,7 +48,7 @@ namespace Solroren.Search.Services
             return SearchContent(startingNode, keywords, page, pageSize);
         }
 
-        public SearchPage SearchContent(IPublishedContent startingNode, string keywords, int page = 1, int pageSize = 10)
+        public SearchPage SearchContent(IPublishedContent? startingNode, string keywords, int page = 1, int pageSize = 10)
         {
             var searchResults = new SearchPage();
 
@@ -69,9 +71,9 @@ namespace Solroren.Search.Services
                 // Needed because every term is wrapped as *term*, which starts with a wildcard.
                 luceneQuery.QueryParser.AllowLeadingWildcard = true;
 
-                // Splitting on single spaces yields empty entries for repeated spaces, which
-                // become "**" terms.
-                var terms = term.Split(" ");
+                // Empty entries from repeated, leading or trailing spaces are dropped, as a "**"
+                // term would match every page.
+                var terms = term.Split(" ", StringSplitOptions.RemoveEmptyEntries);
                 var boostedFields = new List<string> { "nodeName", "searchableKeywords" };
 
 
@@ -88,11 +90,13 @@ namespace Solroren.Search.Services
 
 
                 // Matches the starting node itself by exact path and its descendants by the
-                // "path," prefix, e.g. "-1,1050" matches "-1,1050,1102".
+                // "path," prefix, e.g. "-1,1050" matches "-1,1050,1102". With no starting node the
+                // content root "-1" is used, which matches every page.
+                var startingPath = startingNode?.Path ?? Constants.System.RootString;
                 var pathTerms = new List<IExamineValue>
                 {
-                    new ExamineValue(Examineness.ComplexWildcard, $"{startingNode.Path},*"),
-                    new ExamineValue(Examineness.Escaped, startingNode.Path),
+                    new ExamineValue(Examineness.ComplexWildcard, $"{startingPath},*"),
+                    new ExamineValue(Examineness.Escaped, startingPath),
                 };
 
                 // All hits are loaded and sorted by score before paging, so the total count is
