@@ -1,4 +1,5 @@
 using Solroren.Content.Services;
+using Solroren.Search.SearchParsers;
 using Solroren.Search.Services;
 using Umbraco.Cms.Core.Composing;
 using Umbraco.Cms.Core.DependencyInjection;
@@ -22,7 +23,7 @@ public class SolrorenSearchComposer : IComposer
         var builderCollection = builder.SearchParsers();
         // Parsers are discovered by reflection, so a new parser class is picked up without
         // registering it by hand.
-        foreach (var t in GetType().Assembly.GetTypes().Where(x => x.Implements<Solroren.Search.SearchParsers.ISearchParser>() && x.IsClass))
+        foreach (var t in GetType().Assembly.GetTypes().Where(x => x.Implements<ISearchParser>() && x.IsClass))
         {
             builderCollection.Append(t);
         }

@@ -40,7 +40,7 @@ public class UmbracoContentPickerParser : ISearchParser
     public List<SearchParserResult> ContentParse(IPublishedContent content)
     {
         var results = new List<SearchParserResult>();
-        if (Solroren.Search.Helpers.ParsedNodes.GetNodes().Contains(content.Id))
+        if (ParsedNodes.GetNodes().Contains(content.Id))
         {
             return results;
         }
@@ -65,7 +65,7 @@ public class UmbracoContentPickerParser : ISearchParser
 
                         // Errors in any property end the loop; results gathered before the failure
                         // are still returned.
-                        var value = property.Value(_publishedValueFallback, null, null, default, null);
+                        var value = property.Value(_publishedValueFallback);
 
                         if (value is not null)
                         {
