@@ -65,7 +65,6 @@ namespace Solroren.Search.Services
             if (_examineManager.TryGetIndex("ExternalIndex", out var index))
             {
                 var searcher = index.Searcher;
-                var term = keywords;
 
                 var luceneQuery = (LuceneSearchQueryBase)searcher.CreateQuery("content");
                 // Needed because every term is wrapped as *term*, which starts with a wildcard.
@@ -73,7 +72,7 @@ namespace Solroren.Search.Services
 
                 // Empty entries from repeated, leading or trailing spaces are dropped, as a "**"
                 // term would match every page.
-                var terms = term.Split(" ", StringSplitOptions.RemoveEmptyEntries);
+                var terms = keywords.Split(" ", StringSplitOptions.RemoveEmptyEntries);
                 var boostedFields = new List<string> { "nodeName", "searchableKeywords" };
 
 
