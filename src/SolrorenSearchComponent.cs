@@ -16,7 +16,7 @@ namespace Solroren.Search
     public class SolrorenSearchComponent : IAsyncComponent
     {
         private readonly ISolrorenSearchParserService _searchParserService;
-        private readonly IUmbracoContextFactory _umbracoContext;
+        private readonly IUmbracoContextFactory _umbracoContextFactory;
         private readonly IScopeProvider _scopeProvider;
         private readonly IExamineManager _examineManager;
         private readonly ILogger<SolrorenSearchComponent> _logger;
@@ -24,14 +24,14 @@ namespace Solroren.Search
 
         public SolrorenSearchComponent(
             ISolrorenSearchParserService searchParserService,
-            IUmbracoContextFactory umbracoContext,
+            IUmbracoContextFactory umbracoContextFactory,
             IExamineManager examineManager,
             ILogger<SolrorenSearchComponent> logger,
             IScopeProvider scopeProvider,
             ISolrorenSettingsService solrorenSettings)
         {
             _searchParserService = searchParserService;
-            _umbracoContext = umbracoContext;
+            _umbracoContextFactory = umbracoContextFactory;
             _examineManager = examineManager ?? throw new ArgumentNullException(nameof(examineManager));
             _scopeProvider = scopeProvider;
             _logger = logger;
@@ -92,7 +92,7 @@ namespace Solroren.Search
                     // A scope and an Umbraco context are created here because indexing can run
                     // outside a web request, where no context exists yet.
                     using var scope = _scopeProvider.CreateScope(autoComplete: true);
-                    using var reference = _umbracoContext.EnsureUmbracoContext();
+                    using var reference = _umbracoContextFactory.EnsureUmbracoContext();
 
                     // Only published content is looked up, so unpublished or missing items keep
                     // their original values.

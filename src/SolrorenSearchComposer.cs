@@ -20,12 +20,12 @@ public class SolrorenSearchComposer : IComposer
     {
 
         //SearchParser Builders
-        var builderCollection = builder.SearchParsers();
+        var collectionBuilder = builder.SearchParsers();
         // Parsers are discovered by reflection, so a new parser class is picked up without
         // registering it by hand.
         foreach (var t in GetType().Assembly.GetTypes().Where(x => x.Implements<ISearchParser>() && x.IsClass))
         {
-            builderCollection.Append(t);
+            collectionBuilder.Append(t);
         }
 
         builder.Services.AddSingleton<ISolrorenSearchService, SolrorenSearchService>();

@@ -13,12 +13,12 @@ namespace Solroren.Search.Services
 {
     public class SolrorenSearchService : ISolrorenSearchService
     {
-        private readonly IUmbracoContextFactory _umbracoContext;
+        private readonly IUmbracoContextFactory _umbracoContextFactory;
         private readonly IExamineManager _examineManager;
 
-        public SolrorenSearchService(IUmbracoContextFactory umbracoContext, IExamineManager examineManager)
+        public SolrorenSearchService(IUmbracoContextFactory umbracoContextFactory, IExamineManager examineManager)
         {
-            _umbracoContext = umbracoContext;
+            _umbracoContextFactory = umbracoContextFactory;
             _examineManager = examineManager;
         }
         /// <summary>
@@ -27,7 +27,7 @@ namespace Solroren.Search.Services
         /// </summary>
         public IPublishedContent? GetHome()
         {
-            using var reference = _umbracoContext.EnsureUmbracoContext();
+            using var reference = _umbracoContextFactory.EnsureUmbracoContext();
             if (reference.UmbracoContext?.PublishedRequest != null)
             {
                 if (reference.UmbracoContext?.PublishedRequest?.Domain != null)
@@ -110,7 +110,7 @@ namespace Solroren.Search.Services
                 searchResults.Page = page;
                 searchResults.PageSize = pageSize;
                 searchResults.TotalResults = orderedResults.Count;
-                using var reference = _umbracoContext.EnsureUmbracoContext();
+                using var reference = _umbracoContextFactory.EnsureUmbracoContext();
                 var content = reference.UmbracoContext.Content;
 
                 // Page is 1-based: page 2 with size 10 skips 10. Page 0 or below gives a negative
